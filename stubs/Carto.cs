@@ -101,9 +101,9 @@ namespace ESRI.ArcGIS.Carto
 
         public static FeatureLayer Load(string path)
         {
-            Dictionary<string, string> lines = File.ReadAllLines(path).Select(l => l.Split('\t', 2)).Where(p => p.Length == 2)
-                .GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First()[1]);
-            return new FeatureLayer { Name = lines["Name"], DataSource = lines["DataSource"], Where = lines["Where"] };
+            string[] lines = File.ReadAllLines(path);
+            string Line(string key) => lines.First(l => l.StartsWith(key + "\t")).Substring(key.Length + 1);
+            return new FeatureLayer { Name = Line("Name"), DataSource = Line("DataSource"), Where = Line("Where") };
         }
 
         public void Save(string path)
