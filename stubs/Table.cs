@@ -114,7 +114,7 @@ namespace ESRI.ArcGIS.Geoprocessor
         public string OwnField(string field)
         {
             string prefix = BaseName(Table.Path) + ".";
-            return Table.Path != null && field.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? field.Substring(prefix.Length) : field;
+            return field.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? field.Substring(prefix.Length) : field;
         }
 
         public string Value(string[] row, string field)
