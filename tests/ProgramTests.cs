@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -52,11 +53,13 @@ namespace WindRenderer.Tests
         }
 
         [Theory]
-        [InlineData("out/wind.shp")]
-        [InlineData("out/w.gdb/Wind")]
-        [InlineData("out/w.mdb/Wind")]
-        public void CreateWindRendererLayerFileLabelsSpeedClasses(string output)
+        [InlineData("out/wind.shp", "de-DE")]
+        [InlineData("out/w.gdb/Wind", "")]
+        [InlineData("out/w.mdb/Wind", "")]
+        public void CreateWindRendererLayerFileLabelsSpeedClasses(string output, string culture)
         {
+            // A culture with a decimal comma must not reach the where clauses.
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(culture);
             string input = Path.Combine(folder, "points.shp");
             string[] speeds = { "0", "2.5", "2.6", "7.5", "64", "132.5", "140", "" };
             File.WriteAllLines(input, new[] { "FID\tX\tY\tSpeed\tDir" }.Concat(speeds.Select((s, i) => i + "\t" + i + "\t0\t" + s + "\t" + i * 40)));
@@ -81,11 +84,12 @@ namespace WindRenderer.Tests
         }
 
         [Theory]
-        [InlineData("out/wind.shp", "false", "1", 6)]
-        [InlineData("out/w.gdb/Wind", "false", "1", 6)]
-        [InlineData("out/wind.shp", "true", "#", 12)]
-        public void WindRendererInCSharpClassifiesNetCdfWind(string output, string everyHour, string hour, int rows)
+        [InlineData("out/wind.shp", "false", "1", 6, "de-DE")]
+        [InlineData("out/w.gdb/Wind", "false", "1", 6, "")]
+        [InlineData("out/wind.shp", "true", "#", 12, "")]
+        public void WindRendererInCSharpClassifiesNetCdfWind(string output, string everyHour, string hour, int rows, string culture)
         {
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(culture);
             // data/dir.nc keeps ProjectionHr fixed-size, data/speed.nc as the record dimension.
             // Hour 1 holds speeds 0, 2.5, 7.4, 64, 132.5, 140 and directions 10.2, 90, 180.7, 270,
             // 359.4, 45; hour 0 speeds 1, 3, 8, 13, 140, 0 and directions 1 to 6.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ESRI.ArcGIS.DataManagementTools;
 using ESRI.ArcGIS.Geoprocessor;
 using ESRI.ArcGIS.esriSystem;
@@ -118,20 +119,20 @@ namespace CreateWindRendererLayerFile
                 if (bIsShapefile.Equals(true))
                 {
                     sClause = (char)34 + sInFld + (char)34 + " > " +
-                        dLower.ToString() + " AND " + (char)34 + sInFld + (char)34 + " <= " +
-                        dUpper.ToString();
+                        dLower.ToString(CultureInfo.InvariantCulture) + " AND " + (char)34 + sInFld + (char)34 + " <= " +
+                        dUpper.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (bIsFGDB.Equals(true))
                 {
                     sClause = (char)34 + sInFld + (char)34 + " > " +
-                        dLower.ToString() + " AND " + (char)34 + sInFld + (char)34 + " <= " +
-                        dUpper.ToString();
+                        dLower.ToString(CultureInfo.InvariantCulture) + " AND " + (char)34 + sInFld + (char)34 + " <= " +
+                        dUpper.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (bIsPGDB.Equals(true))
                 {
                     sClause = "[" + sInFld + "] > " +
-                        dLower.ToString() + " AND " + "[" + sInFld + "] <= " +
-                        dUpper.ToString();
+                        dLower.ToString(CultureInfo.InvariantCulture) + " AND " + "[" + sInFld + "] <= " +
+                        dUpper.ToString(CultureInfo.InvariantCulture);
                 } 
 
                 // The in-memory layer name is reused for every class, so the old layer must go

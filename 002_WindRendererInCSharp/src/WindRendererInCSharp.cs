@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using ESRI.ArcGIS.Catalog;
 using ESRI.ArcGIS.Carto;
@@ -277,17 +278,17 @@ namespace WindRendererInCSharp
                 double dCheckHIValue = dHIValue + 5;
                 if (bFeatureclass.Equals(true))
                 {
-                    sMLSql = Convert.ToChar(34) + "WindSpd_SF" + Convert.ToChar(34) + " > " + dHIValue + " AND " +
-                             Convert.ToChar(34) + "WindSpd_SF" + Convert.ToChar(34) + " <= " + dCheckHIValue;
+                    sMLSql = Convert.ToChar(34) + "WindSpd_SF" + Convert.ToChar(34) + " > " + dHIValue.ToString(CultureInfo.InvariantCulture) + " AND " +
+                             Convert.ToChar(34) + "WindSpd_SF" + Convert.ToChar(34) + " <= " + dCheckHIValue.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (bFileGDB.Equals(true))
                 {
-                    sMLSql = Convert.ToChar(34) + "WindSpd_SFC" + Convert.ToChar(34) + " > " + dHIValue + " AND " +
-                             Convert.ToChar(34) + "WindSpd_SFC" + Convert.ToChar(34) + " <= " + dCheckHIValue;
+                    sMLSql = Convert.ToChar(34) + "WindSpd_SFC" + Convert.ToChar(34) + " > " + dHIValue.ToString(CultureInfo.InvariantCulture) + " AND " +
+                             Convert.ToChar(34) + "WindSpd_SFC" + Convert.ToChar(34) + " <= " + dCheckHIValue.ToString(CultureInfo.InvariantCulture);
                 }
                 else if (bPersonalGDB.Equals(true))
                 {
-                    sMLSql = "[WindSpd_SFC]" + " > " + dHIValue + " AND " + "[WindSpd_SFC]" + " <= " + dCheckHIValue;
+                    sMLSql = "[WindSpd_SFC]" + " > " + dHIValue.ToString(CultureInfo.InvariantCulture) + " AND " + "[WindSpd_SFC]" + " <= " + dCheckHIValue.ToString(CultureInfo.InvariantCulture);
                 }
 
                 //Delimited values are calculated to proper field
