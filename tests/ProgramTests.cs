@@ -56,6 +56,7 @@ namespace WindRenderer.Tests
         [InlineData("out/wind.shp", "de-DE")]
         [InlineData("out/w.gdb/Wind", "")]
         [InlineData("out/w.mdb/Wind", "")]
+        [InlineData("out/wind", "")]
         public void CreateWindRendererLayerFileLabelsSpeedClasses(string output, string culture)
         {
             // A culture with a decimal comma must not reach the where clauses.
@@ -86,6 +87,7 @@ namespace WindRenderer.Tests
         [Theory]
         [InlineData("out/wind.shp", "false", "1", 6, "de-DE")]
         [InlineData("out/w.gdb/Wind", "false", "1", 6, "")]
+        [InlineData("out/wind", "false", "1", 6, "")]
         [InlineData("out/wind.shp", "true", "#", 12, "")]
         public void WindRendererInCSharpClassifiesNetCdfWind(string output, string everyHour, string hour, int rows, string culture)
         {

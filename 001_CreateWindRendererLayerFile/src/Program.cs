@@ -52,6 +52,10 @@ namespace CreateWindRendererLayerFile
                 bIsFGDB = true;
             else if (sOutputFeatures.ToLower().Contains(".mdb"))
                 bIsPGDB = true;
+            // Any other output, such as a feature class in a database connection, takes the
+            // double-quoted SQL of a file geodatabase.
+            else
+                bIsFGDB = true;
 
             // SaveToLayerFile and the catalog lookup both need the .lyr extension on the path.
             if (!sOutLyr.ToLower().Contains(".lyr"))

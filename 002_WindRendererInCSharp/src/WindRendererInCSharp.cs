@@ -104,6 +104,12 @@ namespace WindRendererInCSharp
             {
                 bPersonalGDB = true;
             }
+            // Any other output, such as a feature class in a database connection, takes the
+            // double-quoted SQL of a file geodatabase.
+            else
+            {
+                bFileGDB = true;
+            }
 
             // Construct Other Values
             string sOutTmpFc2;
