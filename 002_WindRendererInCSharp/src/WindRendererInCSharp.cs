@@ -69,7 +69,7 @@ namespace WindRendererInCSharp
 
             // Convert batch command string values
             #region Convert Batch Command String Values
-            if (sNCDFProjection.Equals("true"))
+            if (sNCDFProjection.ToLower().Equals("true"))
             {
                 bNCDFProjection = true;
             }
