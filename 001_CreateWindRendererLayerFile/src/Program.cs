@@ -252,10 +252,10 @@ namespace CreateWindRendererLayerFile
             string weatherStylePath = pStyleGalleryStg.DefaultStylePath + "Weather.style";
             pStyleGalleryStg.AddFile(weatherStylePath);
     
-            IEnumStyleGalleryItem enumStYLEMarker = styleGallery.get_Items("Marker Symbols", weatherStylePath, "");
+            IEnumStyleGalleryItem enumStyleMarker = styleGallery.get_Items("Marker Symbols", weatherStylePath, "");
 
-            enumStYLEMarker.Reset();
-            IStyleGalleryItem styleItem = enumStYLEMarker.Next();
+            enumStyleMarker.Reset();
+            IStyleGalleryItem styleItem = enumStyleMarker.Next();
             // Each symbol variable stays null if its name is absent from the style. That class is
             // then added to the renderer with a null symbol.
             while (styleItem != null)
@@ -344,13 +344,13 @@ namespace CreateWindRendererLayerFile
                         s135 = (IMarkerSymbol)styleItem.Item;
                         break;
                 }
-                styleItem = enumStYLEMarker.Next();
+                styleItem = enumStyleMarker.Next();
             }
 
             string sStyleFile = pStyleGalleryStg.DefaultStylePath + "ESRI.style";
-            enumStYLEMarker = styleGallery.get_Items("Marker Symbols", sStyleFile, "");
-            enumStYLEMarker.Reset();
-            styleItem = enumStYLEMarker.Next();
+            enumStyleMarker = styleGallery.get_Items("Marker Symbols", sStyleFile, "");
+            enumStyleMarker.Reset();
+            styleItem = enumStyleMarker.Next();
             while (styleItem != null)
             {
                 switch (styleItem.Name)
@@ -362,7 +362,7 @@ namespace CreateWindRendererLayerFile
                         s0.Size = (8.0);
                         break;
                 }
-                styleItem = enumStYLEMarker.Next();
+                styleItem = enumStyleMarker.Next();
             }
                
             UniqueValueRenderer aUVrd = new UniqueValueRendererClass();
