@@ -645,8 +645,7 @@ namespace WindRendererInCSharp
             IStyleGalleryItem sgi = esgi.Next();
             while (sgi != null)
             {
-                string sName = sgi.Name;
-                switch (sName)
+                switch (sgi.Name)
                 {
                     case "Circle 4":
                         isWH = (IMarkerSymbol)sgi.Item;
@@ -705,17 +704,17 @@ namespace WindRendererInCSharp
             iRotRend.RotationType = esriSymbolRotationType.esriRotateSymbolGeographic;
 
             IGxCatalog isGC = new GxCatalogClass();
-            int retType;
+            int iCount;
 
             //Assign unique value renderer to output layer file
-            object go = isGC.GetObjectFromFullName(sOutSymbLyr, out retType);
+            object go = isGC.GetObjectFromFullName(sOutSymbLyr, out iCount);
             IGxObject pGxObj;
             // When the name resolves to more than one catalog object, an enumeration comes back
             // and the first item is used.
-            if (retType > 1)
+            if (iCount > 1)
             {
-                IEnumGxObject IEGO = (IEnumGxObject)go;
-                pGxObj = IEGO.Next();
+                IEnumGxObject pEnumGxObj = (IEnumGxObject)go;
+                pGxObj = pEnumGxObj.Next();
             }
             else
             {
